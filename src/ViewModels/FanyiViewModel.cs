@@ -399,41 +399,7 @@ namespace ElraTec.ViewModels
             // The short delay lets the loading indicator appear before the file work starts.
             await Task.Delay(500);
 
-            var str = await Task.Run(async () =>
-            {
-                var sb = "";
-                var media = ".txt";
-                var ext = Path.GetExtension(fn).ToLowerInvariant();
-
-                // Files with a .txt extension are read as plain text. Every other extension is
-                // parsed as a Word document.
-                if (new[] { media }.Contains(ext))
-                {
-                    sb = await File.ReadAllTextAsync(fn);
-                }
-                else
-                {
-                    var sbs = new System.Text.StringBuilder();
-                    using (Stream stream = File.OpenRead(fn))
-                    {
-                        var xdoc = new XWPFDocument(stream);
-                        foreach (XWPFParagraph para in xdoc.Paragraphs)
-                        {
-                            // Paragraphs that are empty or whitespace-only are dropped. Each kept
-                            // paragraph ends with a line break.
-                            if (para.ParagraphText.Trim() != "")
-                            {
-                                sbs.AppendLine(para.ParagraphText);
-                            }
-                        }
-
-                        sb = sbs.ToString();
-                    }
-                }
-
-
-                return sb;
-            });
+            var str = await Common.ReadTextFileAsync(fn);
 
             InText = str;
             // After text loads, SelectedIndex goes back to 0.

@@ -232,7 +232,7 @@ namespace ElraTec.ViewModels
                 var observable = Observable.Interval(TimeSpan.FromSeconds(1), RxApp.MainThreadScheduler);
                 // The filter lets ticks 0 to 60 through; tick 60 restores the button text and
                 // cancels the subscription.
-                _ = observable.Where(o => o <= 60).Subscribe(o =>
+                observable.Where(o => o <= 60).Subscribe(o =>
                  {
                      if (o >= 60)
                      {
@@ -296,7 +296,7 @@ namespace ElraTec.ViewModels
             tokenSource = new CancellationTokenSource(60 * 1000);
             //订阅定时器，第一秒开始每一秒执行一次
             var observable = Observable.Interval(TimeSpan.FromSeconds(1)).Where(o => o <= 60 - 1);
-            _ = observable.Subscribe(o =>
+            observable.Subscribe(o =>
             {
                 string djs;
                 // Interval ticks start at 0, so tick 59 is the last one the filter lets through;

@@ -6,6 +6,7 @@ using System.Text;
 using System.Text.Json;
 using System.Threading.Tasks;
 using System.Windows;
+using Flurl;
 using Flurl.Http;
 using MaterialDesignThemes.Wpf;
 using NAudio.CoreAudioApi;
@@ -14,6 +15,7 @@ using ReactiveUI.Fody.Helpers;
 using Splat;
 using ElraTec.LX;
 using ElraTec.Util;
+using ElraTec.Views;
 
 namespace ElraTec.ViewModels
 {
@@ -68,6 +70,16 @@ namespace ElraTec.ViewModels
 
         private void RegisterParts(IMutableDependencyResolver dependencyResolver)
         {
+            dependencyResolver.Register(() => new Text2SpeechView(), typeof(IViewFor<Text2SpeechViewModel>));
+            dependencyResolver.Register(() => new Speech2TextView(), typeof(IViewFor<Speech2TextViewModel>));
+            dependencyResolver.Register(() => new FanyiView(), typeof(IViewFor<FanyiViewModel>));
+            dependencyResolver.Register(() => new VipView(), typeof(IViewFor<VipViewModel>));
+            dependencyResolver.Register(() => new FeedbackView(), typeof(IViewFor<FeedbackViewModel>));
+            dependencyResolver.Register(() => new ContactView(), typeof(IViewFor<ContactViewModel>));
+            dependencyResolver.Register(() => new AboutView(), typeof(IViewFor<AboutViewModel>));
+            dependencyResolver.Register(() => new PolyphoneView(), typeof(IViewFor<PolyphoneViewModel>));
+            dependencyResolver.Register(() => new LoginView(), typeof(IViewFor<LoginViewModel>));
+            dependencyResolver.Register(() => new UpdateView(), typeof(IViewFor<UpdateViewModel>));
         }
 
 

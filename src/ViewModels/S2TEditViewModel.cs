@@ -2,8 +2,6 @@ using MaterialDesignThemes.Wpf;
 using NAudio.Wave;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
-using ElraTec.Common;
-using ElraTec.Interface;
 using ElraTec.Models;
 using ElraTec.Util;
 using NPOI.XWPF.UserModel;

@@ -77,6 +77,7 @@ namespace ElraTec.Views
                 this.BindCommand(ViewModel, x => x.DropUploadDocCmd, x => x.gfile_drop).DisposeWith(d);
                 this.BindCommand(ViewModel, x => x.OpenDocFileCmd, x => x.btnSelectDoc).DisposeWith(d);
                 this.BindCommand(ViewModel, x => x.OpenPicFileCmd, x => x.btnSelectPic).DisposeWith(d);
+                this.BindCommand(ViewModel, x => x.ClearAllCmd, x => x.btnClearAll).DisposeWith(d);
                 //语言列表绑定
 
                 this.OneWayBind(ViewModel, x => x.FromLangs, x => x.fromLs.ItemsSource).DisposeWith(d);

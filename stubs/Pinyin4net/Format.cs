@@ -1,0 +1,14 @@
+// Stand-in for Pinyin4net.Format: the pinyin output format options.
+namespace Pinyin4net.Format
+{
+    public enum HanyuPinyinCaseType { LOWERCASE, UPPERCASE }
+    public enum HanyuPinyinVCharType { WITH_U_AND_COLON, WITH_V, WITH_U_UNICODE }
+    public enum HanyuPinyinToneType { WITH_TONE_NUMBER, WITHOUT_TONE, WITH_TONE_MARK }
+
+    public class HanyuPinyinOutputFormat
+    {
+        public HanyuPinyinCaseType CaseType { get; set; }
+        public HanyuPinyinVCharType VCharType { get; set; }
+        public HanyuPinyinToneType ToneType { get; set; }
+    }
+}
