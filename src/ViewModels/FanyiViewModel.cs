@@ -168,31 +168,15 @@ namespace ElraTec.ViewModels
 
             Data = new ObservableCollection<FY>();
 
-            // The history reloads from LiteDB only when the panel becomes visible, newest Id
-            // first. The 200 ms throttle collapses quick toggles into one load.
-            this.WhenAnyValue(x => x.ShowLs)
-                .Throttle(TimeSpan.FromMilliseconds(200))
-                .ObserveOn(RxApp.MainThreadScheduler)
-                .Subscribe(async x =>
+            History.ReloadWhenShown(this.WhenAnyValue(x => x.ShowLs), Data, x =>
+            {
+                LsLoading = x;
+                if (!x)
                 {
-                    if (x)
-                    {
-                        await Dispatcher.InvokeAsync(() => LsLoading = true);
-                        var lsData = LiteData.Gets<FY>().OrderByDescending(o => o.Id);
-                        await Dispatcher.InvokeAsync(() =>
-                        {
-                            Data.Clear();
-                            if (lsData != null)
-                            {
-                                Data.AddRange(lsData);
-                            }
-
-                            LsLoading = false;
-                            // Opening the history clears the unseen-translation badge.
-                            Badge = string.Empty;
-                        });
-                    }
-                });
+                    // Opening the history clears the unseen-translation badge.
+                    Badge = string.Empty;
+                }
+            });
         }
 
         public ReactiveCommand<Unit, Unit> SwapCommand { get; }

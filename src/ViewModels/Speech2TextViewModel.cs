@@ -6,7 +6,6 @@ using System.Reactive;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using System.Windows;
-using DynamicData;
 using MaterialDesignThemes.Wpf;
 using Microsoft.Win32;
 using NAudio.Wave;
@@ -24,8 +23,6 @@ namespace ElraTec.ViewModels
     public class Speech2TextViewModel : ReactiveObject, IRoutableViewModel
     {
         private static readonly string[] media = { ".mp3", ".wav", ".m4a" };
-
-        private System.Windows.Threading.Dispatcher Dispatcher = Application.Current.Dispatcher;
 
         public IScreen HostScreen { get; }
 
@@ -70,24 +67,14 @@ namespace ElraTec.ViewModels
             var canExecute = this.WhenAnyValue(x => x.ShowInit, x => !x);
             SubmitCommand = ReactiveCommand.CreateFromTask(Submit, canExecute);
 
-            this.WhenAnyValue(x => x.ShowLs)
-                .Throttle(TimeSpan.FromMilliseconds(200))
-                .ObserveOn(RxApp.MainThreadScheduler)
-                .Subscribe(async x =>
+            History.ReloadWhenShown(this.WhenAnyValue(x => x.ShowLs), Data, x =>
+            {
+                LsLoading = x;
+                if (!x)
                 {
-                    if (x)
-                    {
-                        await Dispatcher.InvokeAsync(() => LsLoading = true);
-                        var lsData = LiteData.Gets<S2T>().OrderByDescending(o => o.Id);
-                        await Dispatcher.InvokeAsync(() =>
-                        {
-                            Data.Clear();
-                            Data.AddRange(lsData);
-                            LsLoading = false;
-                            Badge = string.Empty;
-                        });
-                    }
-                });
+                    Badge = string.Empty;
+                }
+            });
         }
 
         async Task Submit()

@@ -6,7 +6,6 @@ using System.Reactive;
 using System.Reactive.Linq;
 using System.Threading.Tasks;
 using System.Windows;
-using DynamicData;
 using MaterialDesignThemes.Wpf;
 using Microsoft.Win32;
 using ReactiveUI;
@@ -113,24 +112,14 @@ namespace ElraTec.ViewModels
                     }
                 });
 
-            this.WhenAnyValue(x => x.ShowLs)
-                .Throttle(TimeSpan.FromMilliseconds(200))
-                .ObserveOn(RxApp.MainThreadScheduler)
-                .Subscribe(async x =>
+            History.ReloadWhenShown(this.WhenAnyValue(x => x.ShowLs), Data, x =>
+            {
+                LsLoading = x;
+                if (!x)
                 {
-                    if (x)
-                    {
-                        await Dispatcher.InvokeAsync(() => LsLoading = true);
-                        var lsData = LiteData.Gets<T2S>().OrderByDescending(o => o.Id);
-                        await Dispatcher.InvokeAsync(() =>
-                        {
-                            Data.Clear();
-                            Data.AddRange(lsData);
-                            LsLoading = false;
-                            Badge = string.Empty;
-                        });
-                    }
-                });
+                    Badge = string.Empty;
+                }
+            });
         }
 
         /// <summary>
