@@ -31,7 +31,10 @@ namespace ElraTec.Tests
         [ModuleInitializer]
         internal static void UseOwnHome()
         {
-            Environment.SetEnvironmentVariable("HOME", Directory.CreateTempSubdirectory("elratec-home-").FullName);
+            var home = Directory.CreateTempSubdirectory("elratec-home-").FullName;
+            Environment.SetEnvironmentVariable("HOME", home);
+            // GetFolderPath(MyDocuments) answers only for a folder that exists.
+            Directory.CreateDirectory(Path.Combine(home, "Documents"));
         }
 
         private static async Task<StandInServer> StartAsync()
