@@ -18,11 +18,5 @@ namespace ElraTec
             MainWindow = new MainWindow(new MainWindowViewModel());
             MainWindow.Show();
         }
-
-        protected override void OnExit(ExitEventArgs e)
-        {
-            NotifierUtil.Dispose();
-            base.OnExit(e);
-        }
     }
 }

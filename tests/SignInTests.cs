@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
@@ -52,11 +53,14 @@ namespace ElraTec.Tests
             Assert.StartsWith("用户", user.Nickname);
             Assert.True(Status().Loginstatus);
             Assert.Equal(user.Token, Status().Token);
+            var stored = Path.Combine(MyData.SysDir, "user.bin");
+            Assert.Contains(user.Uid, File.ReadAllText(stored));
 
             Assert.Equal(0, LXDll.LYSDK_LidLogout());
             Assert.False(user.IsLogin);
             Assert.Equal(string.Empty, user.Nickname);
             Assert.False(Status().Loginstatus);
+            Assert.False(File.Exists(stored));
         }
 
         [Fact]
