@@ -7,7 +7,7 @@ using Xunit;
 namespace ElraTec.Tests
 {
     /// <summary>
-    /// The pages' history in LiteDB (History.ReloadWhenShown, ClearAllCmd, DeleteCmd, S2TEditViewModel.SaveCommand).
+    /// The pages' history store, LiteData: insert, get, update, delete and clear.
     /// </summary>
     public class HistoryTests
     {

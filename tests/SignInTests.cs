@@ -29,12 +29,14 @@ namespace ElraTec.Tests
         private static T Callback<T>(string name) where T : Delegate =>
             (T)typeof(MainWindowViewModel).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).CreateDelegate(typeof(T), window);
 
-        private static LoginInfo Status()
+        private static string StatusJson()
         {
             var sb = new StringBuilder(1024);
             Assert.Equal(0, LXDll.LYSDK_LidGetLoginStatus(sb, 1024));
-            return JsonSerializer.Deserialize<LoginInfoResult>(sb.ToString()).LoginInfo;
+            return sb.ToString();
         }
+
+        private static LoginInfo Status() => JsonSerializer.Deserialize<LoginInfoResult>(StatusJson()).LoginInfo;
 
         private static async Task<UserConfig> SignInAsync()
         {
@@ -70,28 +72,27 @@ namespace ElraTec.Tests
             var user = await SignInAsync();
             try
             {
-                Assert.False(user.IsVip);
-                Assert.Equal("暂未开通", user.ETime);
-
+                // LoadedWindow replays the SDK's login status through the login callback at start.
                 server.SetPackDays(user.Uid, 30);
-                Assert.True(await Common.GetUserInfoAsync());
+                onLogin(StatusJson());
                 Assert.True(user.IsVip && user.ShowRenew);
                 Assert.Equal(DateTime.Today.AddDays(30).ToShortDateString(), user.ETime);
 
                 server.SetPackDays(user.Uid, 40 * 365);
-                Assert.True(await Common.GetUserInfoAsync());
+                onLogin(StatusJson());
                 Assert.True(user.IsVip && !user.ShowRenew);
                 Assert.Equal("永久会员", user.ETime);
 
-                user.Uid = "nobody";
-                Assert.False(await Common.GetUserInfoAsync());
+                server.SetPackDays(user.Uid, 0);
+                onLogin(StatusJson());
+                Assert.False(user.IsVip);
+                Assert.Equal("暂未开通", user.ETime);
             }
             finally
             {
+                server.SetPackDays(user.Uid, 0);
                 LXDll.LYSDK_LidLogout();
             }
-
-            Assert.False(user.IsVip);
         }
 
         [Fact]

@@ -128,9 +128,9 @@ namespace ElraTec.Tests
         }
 
         [Fact]
-        public void DoubleTempoPlaysInHalfTheFrames()
+        public void DoubleTempoPlaysInHalfTheFramesToTheEnd()
         {
-            var fn = Sine(1);
+            var fn = Sine(16962 / 16000.0); // a length whose last steps once trimmed past the buffered input
             long Frames(float t)
             {
                 using var stream = new TempoStream(new WaveFileReader(fn)) { Tempo = t };
@@ -141,9 +141,11 @@ namespace ElraTec.Tests
                     bytes += n;
                 }
 
+                Assert.Equal(stream.Length, stream.Position);
                 return bytes / stream.WaveFormat.BlockAlign;
             }
 
+            Assert.True(Frames(1.5f) > 0);
             Assert.InRange(Frames(2) / (double)Frames(1), 0.475, 0.525);
         }
     }

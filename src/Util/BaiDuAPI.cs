@@ -83,9 +83,10 @@ namespace ElraTec.Util
         {
             try
             {
+                // tex 需 URL 编码两次：此处一次，表单提交时再一次
                 var res = await TtsUrl.AllowAnyHttpStatus().PostUrlEncodedAsync(new
                 {
-                    tex = t.Tex,
+                    tex = Uri.EscapeDataString(t.Tex),
                     tok = token,
                     cuid = MyData.MacId,
                     ctp = 1,

@@ -140,7 +140,7 @@ namespace ElraTec.Util
             prev = best;
             ana += hop * Math.Max(Tempo, 0.05);
             ready = hop;
-            long keep = Math.Min(prev + hop, (long)ana - seek); // no later frame reads before this
+            long keep = Math.Min(Math.Min(prev + hop, (long)ana - seek), inStart + input.Length / ch); // no later frame reads before this; never past what is buffered
             if (keep - inStart > 4 * n)
             {
                 input = input[(int)((keep - inStart) * ch)..];

@@ -43,7 +43,7 @@ namespace ElraTec.ViewModels
             RegisterParts(dependencyResolver);
 
             NavCmd = ReactiveCommand.Create<string>(s => NavTo(s));
-            var canLogin = this.WhenAnyValue(x => x.IsInit);
+            var canLogin = this.WhenAnyValue(x => x.IsInit).ObserveOn(RxApp.MainThreadScheduler);
             LoginCmd = ReactiveCommand.Create(Login, canLogin);
             LogoutCmd = ReactiveCommand.Create(() => { LXDll.LYSDK_LidLogout(); });
             VipCmd = ReactiveCommand.CreateFromTask(VipAsync, canLogin);
@@ -163,8 +163,8 @@ namespace ElraTec.ViewModels
                     return;
                 }
 
-                // Enables LoginCmd and VipCmd, which are both gated on IsInit; until init succeeds
-                // neither can run.
+                // Enables LoginCmd and VipCmd, which are both gated on IsInit (observed on the UI
+                // thread); until init succeeds neither can run.
                 IsInit = true;
 
                 // The native call writes the status JSON into this buffer; 1024 is passed as its

@@ -170,10 +170,14 @@ namespace ElraTec.ViewModels
                 NotifierUtil.ShowError("数据保存失败");
             }
 
-            await DialogHost.Show(new CompleteView
+            // The dialog returns true for 开通会员
+            if (await DialogHost.Show(new CompleteView
             {
                 DataContext = new CompleteViewModel { Msg = "转换完成，音频已保存到 " + t2s.Fn, File = t2s.Fn }
-            });
+            }) is true)
+            {
+                MessageBus.Current.SendMessage("open_vip");
+            }
         }
 
         /// <summary>

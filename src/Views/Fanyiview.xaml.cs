@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using ElraTec.ViewModels;
 using ReactiveUI;
-using ReactiveUI.Validation.Extensions;
 using System.Windows.Resources;
 using NPOI.XWPF.UserModel;
 using NPOI.HSSF.UserModel;

@@ -18,7 +18,7 @@ public sealed class StandInServer : IAsyncDisposable
     static readonly object BadToken = Err(110, "Access token invalid or no longer valid"), Ok = new { success = true };
     readonly string apiKey, secretKey, salt, dir = Directory.CreateTempSubdirectory("standin-").FullName;
     readonly ConcurrentDictionary<string, DateTime> tokens = new();
-    readonly ConcurrentDictionary<string, string> files = new(), users = new(), sms = new(), qr = new();
+    readonly ConcurrentDictionary<string, string> files = new(), users = new();
     readonly ConcurrentDictionary<string, long> packDays = new();
     readonly ConcurrentDictionary<string, AsrTask> asr = new();
     WebApplication app;
@@ -143,7 +143,7 @@ public sealed class StandInServer : IAsyncDisposable
             var p = await Params(c);
             IResult Fail(int no, int sub, string msg) => J(new { err_no = no, err_msg = msg, err_subcode = sub, tts_logid = LogId() });
             if (!TokenOk(p("tok"))) return Fail(502, 4, "access token invalid or no longer valid");
-            var tex = p("tex") ?? "";
+            var tex = System.Net.WebUtility.UrlDecode(p("tex") ?? ""); // tex comes URL-encoded twice; the form gave one decoding
             if (tex.Trim() == "") return Fail(501, 1, "tex is empty");
             if (tex.Sum(ch => ch < 128 ? 1 : 2) >= 1024) return Fail(501, 2, "tex too long, must be under 1024 GBK bytes");
             int N(string n) => p(n) == null ? 5 : int.TryParse(p(n), out var v) ? v : -1;
@@ -212,7 +212,7 @@ public sealed class StandInServer : IAsyncDisposable
         app.MapMethods("/index.php", getPost, async (HttpContext c) =>
         {
             var p = await Params(c);
-            string photo = $"http://{c.Request.Host}/photo.png", uid = p("user_id") ?? "", phone = p("phone") ?? "", t = p("app_token") ?? "", h = Md5(t);
+            string photo = $"http://{c.Request.Host}/photo.png", uid = p("user_id") ?? "", t = p("app_token") ?? "", h = Md5(t);
             object No(string msg) => new { success = false, msg };
             switch ($"{p("class")}.{p("type")}".ToLowerInvariant())
             {
@@ -224,25 +224,6 @@ public sealed class StandInServer : IAsyncDisposable
                     if (!users.TryGetValue(uid, out var nick) && !packDays.ContainsKey(uid)) return J(No("unknown user"));
                     var days = packDays.GetValueOrDefault(uid);
                     return J(new { success = true, result = new { is_package = days > 0, pack_day = days, photo, username = string.IsNullOrEmpty(nick) ? "user" + uid : nick } });
-                case "system.loginstatistics":
-                    return J(uid == "" ? No("user_id is empty") : Ok);
-                case "sms.getmsm":
-                    if (!Regex.IsMatch(phone, @"^1\d{10}$")) return J(No("手机号格式错误"));
-                    sms[phone] = phone[^4..];
-                    Console.WriteLine($"[SMS] code {phone[^4..]} sent to {phone}");
-                    return J(Ok);
-                case "sms.checkcode":
-                    if (!sms.TryGetValue(phone, out var code) || code != p("code") || !sms.TryRemove(phone, out _))
-                        return J(new { success = true, result = new { status = false, error_msg = "验证码错误" } });
-                    var n = 100000 + Convert.ToInt64(Md5(phone)[..7], 16);
-                    users.TryAdd(n.ToString(), "");
-                    return J(new { success = true, result = new { status = true, user_id = n, open_key = Md5("open:" + phone)[..16] } });
-                case "wechat.getcode":
-                    var g = Guid.NewGuid().ToString();
-                    qr[g] = "waiting";
-                    return J(new { success = true, guid = g, result = photo });
-                case "wechat.polling":
-                    return J(qr.TryGetValue(p("guid") ?? "", out var st) ? new { success = true, result = new { status = st } } : No("unknown guid"));
                 case "system.feedback":
                     if (string.IsNullOrWhiteSpace(p("content"))) return J(No("content is empty"));
                     Console.WriteLine($"[feedback] user={p("user_id")} key={p("key")} version={p("version")}: {p("content")}");

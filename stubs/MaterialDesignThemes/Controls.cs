@@ -7,9 +7,10 @@ namespace MaterialDesignThemes.Wpf;
 
 public enum PackIconKind { Close, Play, Pause, Check, Undo }
 
-// Icons are art: this one draws nothing.
+// Icons are art: this one shows one plain text glyph for its Kind.
 public class PackIcon : Control
 {
+    static PackIcon() => DefaultStyleKeyProperty.OverrideMetadata(typeof(PackIcon), new FrameworkPropertyMetadata(typeof(PackIcon)));
     public static readonly DependencyProperty KindProperty = Register(nameof(Kind), typeof(PackIconKind), typeof(PackIcon));
     public PackIconKind Kind { get => (PackIconKind)GetValue(KindProperty); set => SetValue(KindProperty, value); }
 }

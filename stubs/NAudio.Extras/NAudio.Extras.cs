@@ -28,7 +28,7 @@ namespace NAudio.Extras
         private readonly WaveOut outputDevice = new();
         private readonly MixingSampleProvider mixer;
 
-        public AudioPlaybackEngine(int sampleRate = 44100, int channelCount = 2)
+        public AudioPlaybackEngine(int sampleRate, int channelCount)
         {
             mixer = new MixingSampleProvider(WaveFormat.CreateIeeeFloatWaveFormat(sampleRate, channelCount)) { ReadFully = true };
             outputDevice.Init(mixer);

@@ -12,7 +12,7 @@ using Notification.Wpf.Core;
 
 namespace Notification.Wpf
 {
-    public enum NotificationType { Information, Success, Warning, Error, Notification }
+    public enum NotificationType { Success, Error }
 
     public class NotificationContent
     {
@@ -30,7 +30,7 @@ namespace Notification.Wpf
     // Shows toasts, on the UI thread, in the loaded NotificationArea named areaName.
     public class NotificationManager
     {
-        public void Show(NotificationContent content, string areaName = "", TimeSpan? expirationTime = null, int? width = null, int? cornerRadius = null) => Add(areaName, expirationTime, content.CloseOnClick, () =>
+        public void Show(NotificationContent content, string areaName = "", int? width = null, int? cornerRadius = null) => Add(areaName, content.CloseOnClick, () =>
         {
             var trim = content.TrimType == NotificationTextTrimType.Trim && content.RowsCount > 0;
             var text = new StackPanel { VerticalAlignment = VerticalAlignment.Center };
@@ -46,25 +46,25 @@ namespace Notification.Wpf
             var toast = new Border
             {
                 Child = row, Width = width ?? 350, Padding = new Thickness(12), CornerRadius = new CornerRadius(cornerRadius ?? 4),
-                Background = content.Background ?? (Brush)new BrushConverter().ConvertFrom(new[] { "#2196F3", "#4CAF50", "#FF9800", "#F44336", "#444444" }[(int)content.Type]),
+                Background = content.Background ?? (Brush)new BrushConverter().ConvertFrom(new[] { "#4CAF50", "#F44336" }[(int)content.Type]),
             };
             TextElement.SetForeground(toast, content.Foreground ?? Brushes.White);
             return toast;
         });
 
-        public void Show(object content, string areaName = "", TimeSpan? expirationTime = null) =>
-            Add(areaName, expirationTime, false, () => new Border { Child = content as UIElement ?? new TextBlock { Text = $"{content}" } });
+        public void Show(object content, string areaName = "") =>
+            Add(areaName, false, () => new Border { Child = content as UIElement ?? new TextBlock { Text = $"{content}" } });
 
-        private static void Add(string areaName, TimeSpan? expirationTime, bool closeOnClick, Func<Border> build)
+        private static void Add(string areaName, bool closeOnClick, Func<Border> build)
         {
             var dispatcher = Application.Current?.Dispatcher;
-            if (dispatcher?.CheckAccess() == false) { dispatcher.InvokeAsync(() => Add(areaName, expirationTime, closeOnClick, build)); return; }
+            if (dispatcher?.CheckAccess() == false) { dispatcher.InvokeAsync(() => Add(areaName, closeOnClick, build)); return; }
             var area = NotificationArea.Find(areaName);
             if (area == null) return;
             var toast = build();
             toast.Margin = new Thickness(5);
             area.Items.Add(toast);
-            var timer = new DispatcherTimer { Interval = expirationTime ?? TimeSpan.FromSeconds(5) };
+            var timer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(5) };
             void Remove() { timer.Stop(); area.Items.Remove(toast); }
             timer.Tick += (s, e) => Remove();
             if (closeOnClick) toast.MouseLeftButtonUp += (s, e) => Remove();

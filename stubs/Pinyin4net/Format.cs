@@ -1,9 +1,9 @@
 // Stand-in for Pinyin4net.Format: the pinyin output format options.
 namespace Pinyin4net.Format
 {
-    public enum HanyuPinyinCaseType { LOWERCASE, UPPERCASE }
-    public enum HanyuPinyinVCharType { WITH_U_AND_COLON, WITH_V, WITH_U_UNICODE }
-    public enum HanyuPinyinToneType { WITH_TONE_NUMBER, WITHOUT_TONE, WITH_TONE_MARK }
+    public enum HanyuPinyinCaseType { LOWERCASE }
+    public enum HanyuPinyinVCharType { WITH_U_UNICODE }
+    public enum HanyuPinyinToneType { WITH_TONE_NUMBER }
 
     public class HanyuPinyinOutputFormat
     {

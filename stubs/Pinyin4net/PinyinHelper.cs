@@ -2,7 +2,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text;
 using Pinyin4net.Format;
 
 namespace Pinyin4net
@@ -27,25 +26,9 @@ namespace Pinyin4net
             }
         }
 
-        /// <summary>All readings of ch in the given format; none for a Chinese character the table lacks; null if ch is not Chinese.</summary>
+        /// <summary>All readings of ch (lowercase, ü, tone number); none for a Chinese character the table lacks; null if ch is not Chinese.</summary>
         public static string[] ToHanyuPinyinStringArray(char ch, HanyuPinyinOutputFormat format) =>
-            Table.TryGetValue(ch, out var readings) ? readings.Select(r => Format(r, format ?? new())).Distinct().ToArray()
+            Table.TryGetValue(ch, out var readings) ? readings.Select(r => r.Replace('v', 'ü')).Distinct().ToArray()
             : ch is >= '\u3400' and <= '\u9FFF' ? new string[0] : null;
-
-        private static string Format(string reading, HanyuPinyinOutputFormat f)
-        {
-            string s = reading[..^1];
-            int tone = reading[^1] - '0';
-            bool mark = f.ToneType == HanyuPinyinToneType.WITH_TONE_MARK;
-            s = s.Replace("v", mark || f.VCharType == HanyuPinyinVCharType.WITH_U_UNICODE ? "ü" : f.VCharType == HanyuPinyinVCharType.WITH_V ? "v" : "u:");
-            if (mark && tone < 5)
-            {
-                // On a, else e, else the o of "ou", else the last vowel (m, n in syllables without one).
-                int k = new[] { s.IndexOf('a'), s.IndexOf('e'), s.IndexOf("ou"), s.LastIndexOfAny("iouü".ToCharArray()), s.IndexOfAny("mn".ToCharArray()) }.First(x => x >= 0);
-                s = s.Insert(k + 1, "\u0304\u0301\u030C\u0300"[tone - 1].ToString()).Normalize(NormalizationForm.FormC);
-            }
-            if (f.ToneType == HanyuPinyinToneType.WITH_TONE_NUMBER) s += tone;
-            return f.CaseType == HanyuPinyinCaseType.UPPERCASE ? s.ToUpperInvariant() : s;
-        }
     }
 }

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
-using System.Reactive.Linq;
 
 namespace ReactiveUI.Validation.Helpers
 {
@@ -67,16 +66,5 @@ namespace ReactiveUI.Validation.Helpers
                 this.RaisePropertyChanged(nameof(HasErrors));
             }
         }
-    }
-}
-
-namespace ReactiveUI.Validation.Extensions
-{
-    using ReactiveUI.Validation.Helpers;
-
-    public static class ValidationObjectExtensions
-    {
-        /// <summary>Emits whether the object is valid now and on every change of HasErrors.</summary>
-        public static IObservable<bool> IsValid(this ReactiveValidationObject obj) => obj.WhenAnyValue(x => x.HasErrors).Select(e => !e);
     }
 }
