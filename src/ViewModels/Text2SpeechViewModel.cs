@@ -205,7 +205,6 @@ namespace ElraTec.ViewModels
         {
             var p = player;
             player = null;
-            p?.Close();
             p?.Dispose();
         }
 

@@ -221,9 +221,9 @@ public sealed class StandInServer : IAsyncDisposable
                     users["u" + h[..10]] = "用户" + h[10..14];
                     return J(new { success = true, result = new { uid = "u" + h[..10], open_id = Md5("open:" + t)[..16], nickname = "用户" + h[10..14] } });
                 case "wechat.getuserinfo":
-                    if (!users.TryGetValue(uid, out var nick) && !packDays.ContainsKey(uid)) return J(No("unknown user"));
+                    if (!users.TryGetValue(uid, out var nick)) return J(No("unknown user"));
                     var days = packDays.GetValueOrDefault(uid);
-                    return J(new { success = true, result = new { is_package = days > 0, pack_day = days, photo, username = string.IsNullOrEmpty(nick) ? "user" + uid : nick } });
+                    return J(new { success = true, result = new { is_package = days > 0, pack_day = days, photo, username = nick } });
                 case "system.feedback":
                     if (string.IsNullOrWhiteSpace(p("content"))) return J(No("content is empty"));
                     Console.WriteLine($"[feedback] user={p("user_id")} key={p("key")} version={p("version")}: {p("content")}");

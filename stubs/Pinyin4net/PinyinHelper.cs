@@ -28,7 +28,7 @@ namespace Pinyin4net
 
         /// <summary>All readings of ch (lowercase, ü, tone number); none for a Chinese character the table lacks; null if ch is not Chinese.</summary>
         public static string[] ToHanyuPinyinStringArray(char ch, HanyuPinyinOutputFormat format) =>
-            Table.TryGetValue(ch, out var readings) ? readings.Select(r => r.Replace('v', 'ü')).Distinct().ToArray()
+            Table.TryGetValue(ch, out var readings) ? readings.Select(r => r.Replace('v', 'ü')).ToArray()
             : ch is >= '\u3400' and <= '\u9FFF' ? new string[0] : null;
     }
 }
