@@ -63,6 +63,10 @@ namespace ElraTec.Tests
             Assert.Equal(string.Empty, user.Nickname);
             Assert.False(Status().Loginstatus);
             Assert.False(File.Exists(stored));
+
+            // A status without login info is no login.
+            onLogin("{}");
+            Assert.False(user.IsLogin);
         }
 
         [Fact]

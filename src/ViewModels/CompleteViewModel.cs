@@ -37,7 +37,7 @@ namespace ElraTec.ViewModels
             // intact.
             OpenCommand = ReactiveCommand.Create<string>(x =>
             {
-                System.Diagnostics.Process.Start("explorer.exe", $"/select,\"{x}\"");
+                System.Diagnostics.Process.Start("explorer.exe", $"/select,\"{x}\"")?.Dispose();
                 DialogResult = false;
             });
 

@@ -73,8 +73,8 @@ namespace ElraTec.ViewModels
             HostScreen = screen;
             IsLoading = false;
 
-            // Both views group their items by Lang.Group. The lists are filled later in the
-            // background and refreshed there.
+            // Both views group their items by Lang.Group. The lists are filled later on the UI
+            // thread, which owns the views, and refreshed there.
             FromLangs = CollectionViewSource.GetDefaultView(fLangs);
             FromLangs.GroupDescriptions.Add(new PropertyGroupDescription("Group"));
 
@@ -185,6 +185,8 @@ namespace ElraTec.ViewModels
         {
             var fcode = FromLang.Code;
             var tcode = ToLang.Code;
+            // Auto-detect has no entry in the target list, so there is nothing to swap it with.
+            if (fcode == "auto") return;
 
             FromLang = fLangs.FirstOrDefault(o => o.Code == tcode);
             ToLang = tLangs.FirstOrDefault(o => o.Code == fcode);
@@ -282,7 +284,7 @@ namespace ElraTec.ViewModels
 
         void LoadLangsAsync()
         {
-            Task.Run(async () =>
+            Dispatcher.InvokeAsync(async () =>
             {
                 // The "auto" entry is added only to the source list. The target list holds just
                 // the languages from the file.
@@ -369,7 +371,7 @@ namespace ElraTec.ViewModels
         async Task OpenDocFileAsync()
         {
             var d = new OpenFileDialog() { Multiselect = false };
-            d.Filter = "文档|*.doc;*.docx;*.txt";
+            d.Filter = "文档|*.docx;*.txt";
             var result = d.ShowDialog();
             if (result != true) return;
             await GetTextAsync(d.FileName);
@@ -380,15 +382,27 @@ namespace ElraTec.ViewModels
             if (!await CheckAsync(fn)) return;
 
             IsLoading = true;
-            // The short delay lets the loading indicator appear before the file work starts.
-            await Task.Delay(500);
+            try
+            {
+                // The short delay lets the loading indicator appear before the file work starts.
+                await Task.Delay(500);
 
-            var str = await Common.ReadTextFileAsync(fn);
+                var str = await Common.ReadTextFileAsync(fn);
 
-            InText = str;
-            // After text loads, SelectedIndex goes back to 0.
-            SelectedIndex = 0;
-            IsLoading = false;
+                InText = str;
+                // After text loads, SelectedIndex goes back to 0.
+                SelectedIndex = 0;
+            }
+            catch (Exception e)
+            {
+                // A corrupt or locked document loads no text.
+                Logs.Error(e.Message);
+                NotifierUtil.ShowError("操作失败");
+            }
+            finally
+            {
+                IsLoading = false;
+            }
         }
 
         async Task GetPicTextAsync(string fn)

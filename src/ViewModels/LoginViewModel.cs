@@ -124,7 +124,7 @@ namespace ElraTec.ViewModels
             #region 绑定事件
 
             // Tab 0 is QR login and requests a new code. Any other tab cancels the current QR
-            // polling or SMS countdown through the shared token.
+            // polling through the shared token.
             this.WhenAnyValue(x => x.SelectedIndex).Subscribe(async x =>
             {
                 IsWxLogin = x == 0;
@@ -224,11 +224,13 @@ namespace ElraTec.ViewModels
 
                 if (!data.success)
                 {
+                    CaptchaTip = "获取验证码";
                     return;
                 }
                 // The token outlives the 60-tick countdown by 10 seconds, so the countdown
-                // normally ends through its own Cancel at tick 60.
-                tokenSource = new CancellationTokenSource(TimeSpan.FromSeconds(70));
+                // normally ends through its own Cancel at tick 60. It is the countdown's own, so
+                // it never cancels QR polling.
+                var countdown = new CancellationTokenSource(TimeSpan.FromSeconds(70));
                 var observable = Observable.Interval(TimeSpan.FromSeconds(1), RxApp.MainThreadScheduler);
                 // The filter lets ticks 0 to 60 through; tick 60 restores the button text and
                 // cancels the subscription.
@@ -237,19 +239,17 @@ namespace ElraTec.ViewModels
                      if (o >= 60)
                      {
                          CaptchaTip = "获取验证码";
-                         tokenSource.Cancel();
+                         countdown.Cancel();
                          return;
                      }
                      // Tick 0 shows 59s and tick 59 shows 0s.
                      CaptchaTip = $"重新发送({(59 - o)}s)";
-                 }, tokenSource.Token);
+                 }, countdown.Token);
             }
             catch
             {
-                // An empty tip makes canGetCode false, so the button stays disabled after a send
-                // error. It also stays disabled when success is false, because the tip is left at
-                // "发送中...".
-                CaptchaTip = string.Empty;
+                // The idle text enables sending again after a send error, as after a refusal.
+                CaptchaTip = "获取验证码";
             }
         }
 
@@ -290,10 +290,11 @@ namespace ElraTec.ViewModels
         /// </summary>
         private void Check(string guid)
         {
-            // A fresh source replaces the previous one, so a countdown or poll loop started
-            // earlier keeps its old token and is no longer cancelled by later Cancel calls. The
-            // 60-second timeout ends both the countdown and the polling loop below.
-            tokenSource = new CancellationTokenSource(60 * 1000);
+            // A fresh source replaces the previous one, which is cancelled so that an earlier
+            // countdown and poll loop end. The 60-second timeout ends both the countdown and the
+            // polling loop below, which keep to their own source.
+            tokenSource?.Cancel();
+            var cts = tokenSource = new CancellationTokenSource(60 * 1000);
             //订阅定时器，第一秒开始每一秒执行一次
             var observable = Observable.Interval(TimeSpan.FromSeconds(1)).Where(o => o <= 60 - 1);
             observable.Subscribe(o =>
@@ -312,12 +313,12 @@ namespace ElraTec.ViewModels
                 // Interval runs on a pool thread, so the bound property is set through the
                 // dispatcher.
                 Dispatcher.Invoke(() => Djs = djs);
-            }, tokenSource.Token);
+            }, cts.Token);
             Task.Run(async () =>
             {
                 // Polling continues until the token is cancelled, either by the timeout or by a
                 // successful login.
-                while (!tokenSource.IsCancellationRequested)
+                while (!cts.IsCancellationRequested)
                 {
                     try
                     {
@@ -371,7 +372,7 @@ namespace ElraTec.ViewModels
                             UserConfig.Instance.IsLogin = true;
                         });
                         UserConfig.Save();
-                        tokenSource.Cancel();
+                        cts.Cancel();
                         break;
                     }
                     catch (Exception ex)
@@ -382,8 +383,9 @@ namespace ElraTec.ViewModels
 
                 }
                 // A null DialogResult means the loop ended without login, by timeout or by
-                // switching tabs, so the QR code is flagged as expired for refresh.
-                if (!DialogResult.HasValue)
+                // switching tabs, so the QR code is flagged as expired for refresh, unless a newer
+                // code has replaced it.
+                if (!DialogResult.HasValue && cts == tokenSource)
                 {
                     await Dispatcher.InvokeAsync(() =>
                     {
@@ -391,7 +393,7 @@ namespace ElraTec.ViewModels
                         IsRefresh = true;
                     });
                 }
-            }, tokenSource.Token);
+            }, cts.Token);
         }
     }
 }

@@ -186,9 +186,8 @@ namespace ElraTec.ViewModels
 
             LoginInfoResult lir = JsonSerializer.Deserialize<LoginInfoResult>(loginInfo.ToString());
             var m = lir?.LoginInfo;
-            // m is null when the JSON holds no LoginInfo, and this line would then throw; only the
-            // empty-string case is guarded above.
-            if (m.Loginstatus == false)
+            // m is null when the JSON holds no LoginInfo, which is no login either.
+            if (m?.Loginstatus != true)
             {
                 return;
             }
@@ -269,11 +268,11 @@ namespace ElraTec.ViewModels
         {
             StringBuilder sb = new StringBuilder(1024);
             int result = LXDll.LYSDK_LidGetLoginStatus(sb, 1024);
-            LoginInfoResult lir = JsonSerializer.Deserialize<LoginInfoResult>(sb.ToString());
+            LoginInfoResult lir = result == 0 ? JsonSerializer.Deserialize<LoginInfoResult>(sb.ToString()) : null;
             var m = lir?.LoginInfo;
             // A user already signed in to the SDK is not prompted again; the SDK login window
-            // opens only when the status call fails or reports no login.
-            if (result == 0 && m.Loginstatus)
+            // opens when the status call fails or reports no login.
+            if (m?.Loginstatus == true)
             {
                 return;
             }
@@ -286,7 +285,8 @@ namespace ElraTec.ViewModels
 
         /// <summary>
         /// When not logged in locally, it first tries to reuse an existing SDK session token; if
-        /// there is none it starts the SDK login and returns without opening the membership dialog.
+        /// there is none it starts the SDK login, and if the token can't be used it reports a failed
+        /// login; either way it returns without opening the membership dialog.
         /// </summary>
         private async Task VipAsync()
         {
@@ -300,7 +300,7 @@ namespace ElraTec.ViewModels
                     {
                         LoginInfoResult lir = JsonSerializer.Deserialize<LoginInfoResult>(sb.ToString());
                         var m = lir?.LoginInfo;
-                        if (m.Loginstatus)
+                        if (m?.Loginstatus == true)
                         {
                             token = m.Token;
                         }
@@ -308,7 +308,12 @@ namespace ElraTec.ViewModels
 
                     if (!string.IsNullOrEmpty(token))
                     {
-                        GetUserId(token);
+                        // GetUserId blocks on its requests, so it runs off the UI thread.
+                        if (!await Task.Run(() => GetUserId(token)))
+                        {
+                            NotifierUtil.ShowError("登录失败！");
+                            return;
+                        }
                     }
                     else
                     {
@@ -327,8 +332,9 @@ namespace ElraTec.ViewModels
 
                 await DialogHost.Show(vip);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Logs.Error(ex, nameof(VipAsync));
             }
         }
 

@@ -147,13 +147,14 @@ namespace ElraTec.ViewModels
 
         private void Play()
         {
-            // The file is opened lazily on the first press, and the stored speed is applied
-            // because the X subscription found no stream earlier.
+            // The file is opened lazily on the first press, and the stored speed and volume are
+            // applied because the X and Volume subscriptions found no stream or device earlier.
             if (!init)
             {
                 _processor.OpenFile(S2T.InPath);
                 init = true;
                 _processor.ProcessorStream.Tempo=X;
+                _processor.WaveOut.Volume = Volume / 100f;
                 StartUpdateProgress();
                
             }
@@ -262,13 +263,14 @@ namespace ElraTec.ViewModels
             BitmapImage Bmp = new BitmapImage();
             Bmp.BeginInit();
             // OnLoad reads the whole stream during EndInit, so the image does not depend on the
-            // resource stream afterwards.
+            // resource stream afterwards and the stream is closed after it.
             Bmp.CacheOption = BitmapCacheOption.OnLoad;
 
             try
             {
 
-                Bmp.StreamSource = sri.Stream;
+                using var stream = sri.Stream;
+                Bmp.StreamSource = stream;
                 Bmp.EndInit();
                 Bmp.Freeze();
                 return Bmp;

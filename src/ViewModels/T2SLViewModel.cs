@@ -27,11 +27,20 @@ namespace ElraTec.ViewModels
             HostScreen = screen;
             // Created before the background task starts, because the task adds to this collection.
             Data = new ObservableCollection<T2S>();
+            IsLoading = true;
           
             Task.Run(async () =>
             {
                 await Task.Delay(200);
-                var da = LiteData.Gets<T2S>();
+                IEnumerable<T2S> da = null;
+                try
+                {
+                    da = LiteData.Gets<T2S>();
+                }
+                catch (Exception e)
+                {
+                    Logs.Error(e, "T2SL");
+                }
 
                 // Collection and flag changes go through the UI dispatcher, since views bound to
                 // them expect changes on the UI thread.
@@ -39,7 +48,8 @@ namespace ElraTec.ViewModels
                 {
                     IsLoading = false;
 
-                    // A null result leaves the list empty, but loading is still cleared.
+                    // A null result, or a failed read, leaves the list empty, but loading is still
+                    // cleared.
                     if (da != null)
                     {
                         Data.AddRange(da);

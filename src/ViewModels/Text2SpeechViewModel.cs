@@ -232,8 +232,17 @@ namespace ElraTec.ViewModels
 
         async Task GetTextAsync(string fn)
         {
-            Tex = await Common.ReadTextFileAsync(fn);
-            SelectedIndex = 0;
+            try
+            {
+                Tex = await Common.ReadTextFileAsync(fn);
+                SelectedIndex = 0;
+            }
+            catch (Exception e)
+            {
+                // A corrupt or locked document loads no text.
+                Logs.Error(e.Message);
+                NotifierUtil.ShowError("操作失败");
+            }
         }
 
         /// <summary>

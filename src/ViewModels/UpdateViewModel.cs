@@ -70,13 +70,15 @@ namespace ElraTec.ViewModels
         /// </summary>
         public UpdateViewModel()
         {
-            // Starts as no new version until the caller sets it.
+            // Starts as no new version until the caller sets it, and at the download page until
+            // the caller sets the update's own address.
             NewVer = false;
+            Url = "http://download.example";
 
             UpdateCmd = ReactiveUI.ReactiveCommand.Create(() =>
             {
                 Process process = new Process();
-                ProcessStartInfo startInfo = new ProcessStartInfo("http://download.example");
+                ProcessStartInfo startInfo = new ProcessStartInfo(Url);
                 process.StartInfo = startInfo;
                 // Shell execution is needed to open a URL in the default browser; without it .NET
                 // 5 tries to run the address as a program and Start throws.

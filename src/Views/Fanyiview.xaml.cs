@@ -55,15 +55,15 @@ namespace ElraTec.Views
                 //历史
                 this.OneWayBind(ViewModel, x => x.Data, x => x.dgird.ItemsSource)
                 .DisposeWith(d);
-                this.OneWayBind(ViewModel, x => x.Badge, x => x.badged.Badge);
+                this.OneWayBind(ViewModel, x => x.Badge, x => x.badged.Badge).DisposeWith(d);
                 // grid_op and lsList share row 1, so history and the translation area are shown as
                 // alternatives: ShowLs true collapses grid_op and shows the history list.
-                this.OneWayBind(ViewModel, x => x.ShowLs, x => x.grid_op.Visibility, x => x ? Visibility.Collapsed : Visibility.Visible);
-                this.OneWayBind(ViewModel, x => x.ShowLs, x => x.lsList.Visibility);
+                this.OneWayBind(ViewModel, x => x.ShowLs, x => x.grid_op.Visibility, x => x ? Visibility.Collapsed : Visibility.Visible).DisposeWith(d);
+                this.OneWayBind(ViewModel, x => x.ShowLs, x => x.lsList.Visibility).DisposeWith(d);
                 this.Bind(ViewModel, x => x.ShowLs, x => x.btnLs.IsChecked).DisposeWith(d);
                 // Two-way, so the view model can also switch the input tab; the tab strip is
                 // disabled while IsLoading is true so the mode cannot change mid-request.
-                this.Bind(ViewModel, x => x.SelectedIndex, v => v.fthandle.SelectedIndex);
+                this.Bind(ViewModel, x => x.SelectedIndex, v => v.fthandle.SelectedIndex).DisposeWith(d);
                 this.OneWayBind(ViewModel, x => x.IsLoading, x => x.fthandle.IsEnabled, x=>!x).DisposeWith(d);
 
                 this.OneWayBind(ViewModel, x => x.IsLoading, x => x.loading.Visibility).DisposeWith(d);

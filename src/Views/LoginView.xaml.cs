@@ -53,9 +53,9 @@ namespace ElraTec.Views
                 d(this.OneWayBind(ViewModel, x => x.IsWxLogin, x => x.wx.Visibility));
                 d(this.OneWayBind(ViewModel, x => x.IsWxLogin, x => x.sj.Visibility, x => x ? Visibility.Collapsed : Visibility.Visible));
                 d(this.OneWayBind(ViewModel, x => x.IsLoading, x => x.loading.Visibility));
-                // The tip text is shown only while CaptchaTip is empty and hidden once it has
-                // text.
-                d(this.OneWayBind(ViewModel, x => x.CaptchaTip, x => x.CaptchaTip.Visibility, x => string.IsNullOrEmpty(x) ? Visibility.Visible : Visibility.Collapsed));
+                // The tip text is shown only while CaptchaTip has text and collapsed while it is
+                // empty.
+                d(this.OneWayBind(ViewModel, x => x.CaptchaTip, x => x.CaptchaTip.Visibility, x => string.IsNullOrEmpty(x) ? Visibility.Collapsed : Visibility.Visible));
                 d(this.OneWayBind(ViewModel, x => x.CaptchaTip, x => x.CaptchaTip.Text));
 
 

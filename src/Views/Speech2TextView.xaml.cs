@@ -30,15 +30,13 @@ namespace ElraTec.Views
                 this.Bind(ViewModel, x => x.ShowLs, x => x.btnLs.IsChecked).DisposeWith(d);
                 this.OneWayBind(ViewModel, x => x.Data, x => x.dgird.ItemsSource).DisposeWith(d);
                 this.OneWayBind(ViewModel, x => x.Data2, x => x.dgird2.ItemsSource).DisposeWith(d);
-                // Unlike the bindings above, the bindings from here to ShowInit are not added to
-                // d, so they are not disposed when the view deactivates.
-                this.OneWayBind(ViewModel, x => x.Badge, x => x.badged.Badge);
+                this.OneWayBind(ViewModel, x => x.Badge, x => x.badged.Badge).DisposeWith(d);
                 // ShowLs swaps the two panes: true shows lsList (bool-to-Visibility by default)
                 // and hides grid_op and initList, which use the inverted converter.
-                this.OneWayBind(ViewModel, x => x.ShowLs, x => x.grid_op.Visibility, x => x ? Visibility.Hidden : Visibility.Visible);
-                this.OneWayBind(ViewModel, x => x.ShowLs, x => x.lsList.Visibility);
-                this.OneWayBind(ViewModel, x => x.ShowLs, x => x.initList.Visibility, x => x ? Visibility.Hidden : Visibility.Visible);
-                this.OneWayBind(ViewModel, x => x.ShowInit, x => x.inti.Visibility);
+                this.OneWayBind(ViewModel, x => x.ShowLs, x => x.grid_op.Visibility, x => x ? Visibility.Hidden : Visibility.Visible).DisposeWith(d);
+                this.OneWayBind(ViewModel, x => x.ShowLs, x => x.lsList.Visibility).DisposeWith(d);
+                this.OneWayBind(ViewModel, x => x.ShowLs, x => x.initList.Visibility, x => x ? Visibility.Hidden : Visibility.Visible).DisposeWith(d);
+                this.OneWayBind(ViewModel, x => x.ShowInit, x => x.inti.Visibility).DisposeWith(d);
                 this.OneWayBind(ViewModel, x => x.LsLoading, x => x.ls_loading.Visibility).DisposeWith(d);
 
                 // gfile_drop is the Drop trigger's action; PassEventArgsToCommand hands the

@@ -44,16 +44,16 @@ namespace ElraTec.Views
 
                 //双向绑定
                 this.Bind(ViewModel, vm => vm.Tex, v => v.Tex.Text).DisposeWith(d);
-                this.Bind(ViewModel, vm => vm.Spd, v => v.sy1.Value);
-                this.Bind(ViewModel, vm => vm.Vol, v => v.sy2.Value);
-                this.Bind(ViewModel, vm => vm.Pit, v => v.sy3.Value);
+                this.Bind(ViewModel, vm => vm.Spd, v => v.sy1.Value).DisposeWith(d);
+                this.Bind(ViewModel, vm => vm.Vol, v => v.sy2.Value).DisposeWith(d);
+                this.Bind(ViewModel, vm => vm.Pit, v => v.sy3.Value).DisposeWith(d);
                 this.Bind(ViewModel, vm => vm.OutPath, v => v.OutPath.Text).DisposeWith(d);
                 this.Bind(ViewModel, vm => vm.SelectedIndex, v => v.tabHandle.SelectedIndex).DisposeWith(d);
                 this.Bind(ViewModel, vm => vm.ShowLs, v => v.btnLs.IsChecked).DisposeWith(d);
                 // The history list and the main panel share one cell; ShowLs hides one and shows
                 // the other.
-                this.OneWayBind(ViewModel, vm => vm.ShowLs, v => v.grid_op.Visibility, x => x ? Visibility.Hidden : Visibility.Visible);
-                this.OneWayBind(ViewModel, vm => vm.ShowLs, v => v.lsList.Visibility);
+                this.OneWayBind(ViewModel, vm => vm.ShowLs, v => v.grid_op.Visibility, x => x ? Visibility.Hidden : Visibility.Visible).DisposeWith(d);
+                this.OneWayBind(ViewModel, vm => vm.ShowLs, v => v.lsList.Visibility).DisposeWith(d);
                 this.OneWayBind(ViewModel, vm => vm.Badge, v => v.badged.Badge).DisposeWith(d);
                 this.OneWayBind(ViewModel, vm => vm.Data, v => v.dgird.ItemsSource).DisposeWith(d);
                 this.OneWayBind(ViewModel, vm => vm.LsLoading, v => v.ls_loading.Visibility).DisposeWith(d);
@@ -76,7 +76,7 @@ namespace ElraTec.Views
                             this.txt_tip.Visibility = Visibility.Visible;
                         else
                             this.txt_tip.Visibility = Visibility.Hidden;
-                    });
+                    }).DisposeWith(d);
 
             });
 
