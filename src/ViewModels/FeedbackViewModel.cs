@@ -38,7 +38,7 @@ namespace ElraTec.ViewModels
                 {"class", "System"},
                 {"type", "feedback"},
                 {"token", "YOUR_FEEDBACK_TOKEN"},
-                {"soft_type", "46"},
+                {"soft_type", MyData.SoftType},
                 {"user_id", UserConfig.Instance.Uid},
                 {"version", MyData.Version}
             };

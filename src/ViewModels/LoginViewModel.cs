@@ -260,7 +260,7 @@ namespace ElraTec.ViewModels
         private async Task GetQrAsync()
         {
             // The random ticks value makes each request URL unique.
-            Url url = "http://open.qrlogin.example/index.php".SetQueryParam("web", 0).SetQueryParam("soft_type", "46").SetQueryParam("class", "WeChat").SetQueryParam("type", "GetCode").SetQueryParam("token", "YOUR_API_TOKEN").SetQueryParam("random", DateTime.Now.Ticks);
+            Url url = "http://open.qrlogin.example/index.php".SetQueryParam("web", 0).SetQueryParam("soft_type", MyData.SoftType).SetQueryParam("class", "WeChat").SetQueryParam("type", "GetCode").SetQueryParam("token", "YOUR_API_TOKEN").SetQueryParam("random", DateTime.Now.Ticks);
             IsLoading = true;
             (dynamic json, dynamic image) = await Task.Run(async () =>
              {

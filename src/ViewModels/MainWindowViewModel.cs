@@ -203,7 +203,7 @@ namespace ElraTec.ViewModels
         private bool GetUserId(string token)
         {
             dynamic obj = "https://api.example/index.php".SetQueryParam("token", "YOUR_API_TOKEN")
-                .SetQueryParam("soft_type", "46")
+                .SetQueryParam("soft_type", MyData.SoftType)
                 .SetQueryParam("class", "Lenovomm")
                 .SetQueryParam("type", "login")
                 .SetQueryParam("app_token", token).GetJsonAsync().Result;
