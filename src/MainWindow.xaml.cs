@@ -15,7 +15,7 @@ namespace ElraTec
             InitializeComponent();
             DataContext = viewModel;
             // 登录 SDK 的窗口以主窗口为父窗口
-            SourceInitialized += (s, e) => viewModel.IntPtr = new WindowInteropHelper(this).Handle;
+            SourceInitialized += (s, e) => viewModel.WindowHandle = new WindowInteropHelper(this).Handle;
             Loaded += (s, e) => viewModel.LoadedWindowCommand.Execute().Subscribe();
         }
     }

@@ -414,20 +414,20 @@ namespace ElraTec.ViewModels
 
             // OCR runs off the UI thread. The tuple returns either the recognized text or an error
             // message.
-            var (ok, sb) = await Task.Run(async () =>
+            var (ok, text) = await Task.Run(async () =>
             {
-                var sf = await BaiDuAPI.GetAccessTokenAsync();
-                return await BaiDuAPI.OcrAsync(sf, fn);
+                var token = await BaiDuAPI.GetAccessTokenAsync();
+                return await BaiDuAPI.OcrAsync(token, fn);
             });
 
             if (ok)
             {
-                InText = sb;
+                InText = text;
                 SelectedIndex = 0;
             }
             else
             {
-                NotifierUtil.ShowError(sb);
+                NotifierUtil.ShowError(text);
             }
 
             IsLoading = false;

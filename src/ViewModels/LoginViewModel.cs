@@ -345,8 +345,8 @@ namespace ElraTec.ViewModels
                         {
                             continue;
                         }
-                        dynamic data1 = await response.GetJsonAsync();
-                        if (data1.success != true)
+                        dynamic userInfo = await response.GetJsonAsync();
+                        if (userInfo.success != true)
                         {
                             continue;
                         }
@@ -362,9 +362,9 @@ namespace ElraTec.ViewModels
                             DialogResult = true;
 
                             // PackDay is 0 unless the server marks the account as a package.
-                            UserConfig.Instance.PackDay = data1.result.is_package == true ? (long)data1.result.pack_day : 0;
-                            UserConfig.Instance.Photo = data1.result.photo;
-                            UserConfig.Instance.Nickname = data1.result.username;
+                            UserConfig.Instance.PackDay = userInfo.result.is_package == true ? (long)userInfo.result.pack_day : 0;
+                            UserConfig.Instance.Photo = userInfo.result.photo;
+                            UserConfig.Instance.Nickname = userInfo.result.username;
 
                             UserConfig.Instance.Uid = user_id;
                             UserConfig.Instance.OpenKey = key;

@@ -21,7 +21,7 @@ namespace ElraTec.ViewModels
 {
     public class MainWindowViewModel : ReactiveObject, IScreen
     {
-        public IntPtr IntPtr { get; set; }
+        public IntPtr WindowHandle { get; set; }
         public RoutingState Router { get; }
         public ReactiveCommand<string, Unit> NavCmd { get; }
         public ReactiveCommand<Unit, Unit> LoginCmd { get; }
@@ -86,8 +86,8 @@ namespace ElraTec.ViewModels
         private void NavTo(string s)
         {
             // Selecting the page already on top does nothing.
-            var d = Router.GetCurrentViewModel()?.UrlPathSegment;
-            if (d == s)
+            var current = Router.GetCurrentViewModel()?.UrlPathSegment;
+            if (current == s)
             {
                 return;
             }
@@ -277,7 +277,7 @@ namespace ElraTec.ViewModels
                 return;
             }
 
-            if (LXDll.LYSDK_LidLogin(this.IntPtr) != 0)
+            if (LXDll.LYSDK_LidLogin(this.WindowHandle) != 0)
             {
                 NotifierUtil.ShowError("登录失败！");
             }
@@ -317,7 +317,7 @@ namespace ElraTec.ViewModels
                     }
                     else
                     {
-                        LXDll.LYSDK_LidLogin(this.IntPtr);
+                        LXDll.LYSDK_LidLogin(this.WindowHandle);
                         return;
                     }
                 }

@@ -260,25 +260,25 @@ namespace ElraTec.ViewModels
         {
             System.Windows.Resources.StreamResourceInfo sri = Application.GetResourceStream(new Uri("/Assets/icon/1.png", UriKind.Relative));
 
-            BitmapImage Bmp = new BitmapImage();
-            Bmp.BeginInit();
+            BitmapImage bitmap = new BitmapImage();
+            bitmap.BeginInit();
             // OnLoad reads the whole stream during EndInit, so the image does not depend on the
             // resource stream afterwards and the stream is closed after it.
-            Bmp.CacheOption = BitmapCacheOption.OnLoad;
+            bitmap.CacheOption = BitmapCacheOption.OnLoad;
 
             try
             {
 
                 using var stream = sri.Stream;
-                Bmp.StreamSource = stream;
-                Bmp.EndInit();
-                Bmp.Freeze();
-                return Bmp;
+                bitmap.StreamSource = stream;
+                bitmap.EndInit();
+                bitmap.Freeze();
+                return bitmap;
             }
             catch
             {
 
-                Bmp = null;
+                bitmap = null;
                 return null;
             }
         }

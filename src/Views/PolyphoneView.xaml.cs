@@ -32,12 +32,12 @@ namespace ElraTec.Views
         /// Reading cache, holding only characters with more than one reading. Every orange Run's
         /// first character is therefore a key here.
         /// </summary>
-        private readonly Dictionary<char, string[]> douyinzi = new();
+        private readonly Dictionary<char, string[]> polyphones = new();
         #endregion
         /// <summary>
         /// One text segment: either a single multi-reading character or a stretch of ordinary text.
         /// </summary>
-        private class Dy
+        private class Segment
         {
             public string Texts { get; set; }
             public bool IsMultitone { get; set; }
@@ -75,7 +75,7 @@ namespace ElraTec.Views
         private void TextBlock_MouseUp(object sender, MouseButtonEventArgs e)
         {
             var r = sender as Run;
-            var texts = douyinzi[r.Text[0]];
+            var texts = polyphones[r.Text[0]];
             //获取点击位置
             var p = r.ElementStart.GetCharacterRect(LogicalDirection.Forward);
             var xLeft = p.Left;
@@ -175,55 +175,55 @@ namespace ElraTec.Views
         {
             // On null or empty text only the spinner is hidden; cont stays collapsed and Ok
             // returns an empty string.
-            var x = ViewModel.Text;
+            var text = ViewModel.Text;
             //检查文本
-            if (string.IsNullOrEmpty(x))
+            if (string.IsNullOrEmpty(text))
             {
                 progress.Visibility = Visibility.Collapsed;
                 return;
             }
             //拼音格式
-            var f = new HanyuPinyinOutputFormat();
-            f.CaseType = HanyuPinyinCaseType.LOWERCASE;
-            f.VCharType = HanyuPinyinVCharType.WITH_U_UNICODE;
+            var format = new HanyuPinyinOutputFormat();
+            format.CaseType = HanyuPinyinCaseType.LOWERCASE;
+            format.VCharType = HanyuPinyinVCharType.WITH_U_UNICODE;
             // Lowercase, ü as a Unicode letter and numeric tones; the buttons strip only "5".
-            f.ToneType = HanyuPinyinToneType.WITH_TONE_NUMBER;
+            format.ToneType = HanyuPinyinToneType.WITH_TONE_NUMBER;
             //耗时操作
             Task.Run(async () => 
             {              
-                var collection = new List<Dy>();
+                var collection = new List<Segment>();
                 string tempText = string.Empty;
                 // Characters with one reading, or non-letters, collect in tempText. They are
                 // flushed as one plain segment before each multi-reading character and at the end:
                 // "ab" + X gives "ab", "X".
-                foreach (var v in x.ToArray())
+                foreach (var v in text.ToArray())
                 {
                     //判断此字符是否为汉字
                     if (char.GetUnicodeCategory(v) == System.Globalization.UnicodeCategory.OtherLetter)//汉字
                     {
                         //此字符是否已分析过了
-                        if (douyinzi.ContainsKey(v))
+                        if (polyphones.ContainsKey(v))
                         {
                             if (!string.IsNullOrEmpty(tempText))
                             {
-                                collection.Add(new Dy() { IsMultitone = false, Texts = tempText});
+                                collection.Add(new Segment() { IsMultitone = false, Texts = tempText});
                                 tempText = string.Empty;
                             }
-                            collection.Add(new Dy() { IsMultitone = true, Texts = v.ToString()});
+                            collection.Add(new Segment() { IsMultitone = true, Texts = v.ToString()});
                         }
                         else
                         {
-                            var texts = PinyinHelper.ToHanyuPinyinStringArray(v, f);
+                            var texts = PinyinHelper.ToHanyuPinyinStringArray(v, format);
                             if (texts.Length > 1)
                             {
                                 //此字符是多音字
-                                douyinzi.Add(v, texts);
+                                polyphones.Add(v, texts);
                                 if (!string.IsNullOrEmpty(tempText))
                                 {
-                                    collection.Add(new Dy() { IsMultitone = false, Texts = tempText});
+                                    collection.Add(new Segment() { IsMultitone = false, Texts = tempText});
                                     tempText = string.Empty;
                                 }
-                                collection.Add(new Dy() { IsMultitone = true, Texts = v.ToString()});
+                                collection.Add(new Segment() { IsMultitone = true, Texts = v.ToString()});
                             }
                             else
                             {
@@ -238,7 +238,7 @@ namespace ElraTec.Views
                     }
                 }
                 if (!string.IsNullOrEmpty(tempText))
-                    collection.Add(new Dy() { IsMultitone = false, Texts = tempText });
+                    collection.Add(new Segment() { IsMultitone = false, Texts = tempText });
                 
                 //合成ui元素
                 foreach (var v in collection)
