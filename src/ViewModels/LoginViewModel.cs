@@ -108,10 +108,7 @@ namespace ElraTec.ViewModels
             {
                 DialogResult = false;
             });
-            RefreshCmd = ReactiveCommand.CreateFromTask(() =>
-            {
-                return GetQrAsync();
-            });
+            RefreshCmd = ReactiveCommand.CreateFromTask(GetQrAsync);
 
             // Sending is allowed only while the tip shows its idle text, which blocks resends
             // during the countdown.
@@ -169,11 +166,10 @@ namespace ElraTec.ViewModels
         private async Task LoginExecuteAsync()
         {
             ErrorTip = "";
-            string debug = "";
             try
             {
                 dynamic data = await Common.GetBaseUrl("class=Sms", "type=checkCode",
-                   $"code={Captcha}", $"phone={Tel}", debug).GetJsonAsync();
+                   $"code={Captcha}", $"phone={Tel}").GetJsonAsync();
                 if (!data.success)
                 {
                     ErrorTip = "请求失败，请重试。";
@@ -202,7 +198,7 @@ namespace ElraTec.ViewModels
                 // already succeeded.
                 try
                 {
-                    await Util.Common.GetBaseUrl("class=System", "type=LoginStatistics", $"user_id={user_id}").AllowAnyHttpStatus().GetAsync();
+                    await Common.GetBaseUrl("class=System", "type=LoginStatistics", $"user_id={user_id}").AllowAnyHttpStatus().GetAsync();
                 }
                 catch
                 {

@@ -159,7 +159,7 @@ namespace ElraTec.ViewModels
                 int result = LXDll.LYSDK_LidInit(registerinfo, loginCallback, logoutCallback);
                 if (result != 0)
                 {
-                    Logs.Error($"LYSDK_LidInit 失败");
+                    Logs.Error("LYSDK_LidInit 失败");
                     return;
                 }
 
@@ -184,7 +184,7 @@ namespace ElraTec.ViewModels
                 return;
             }
 
-            LoginInfoResult lir = JsonSerializer.Deserialize<LoginInfoResult>(loginInfo.ToString());
+            LoginInfoResult lir = JsonSerializer.Deserialize<LoginInfoResult>(loginInfo);
             var m = lir?.LoginInfo;
             // m is null when the JSON holds no LoginInfo, which is no login either.
             if (m?.Loginstatus != true)
@@ -322,7 +322,7 @@ namespace ElraTec.ViewModels
                     }
                 }
 
-                var vip = Splat.Locator.Current.GetService<IViewFor<VipViewModel>>();
+                var vip = Locator.Current.GetService<IViewFor<VipViewModel>>();
                 // Any open RootDialog session is closed first so the membership dialog can be
                 // shown.
                 if (DialogHost.GetDialogSession("RootDialog") != null)
@@ -343,15 +343,15 @@ namespace ElraTec.ViewModels
             switch (s)
             {
                 case "问题反馈":
-                    var f = Splat.Locator.Current.GetService<IViewFor<FeedbackViewModel>>();
+                    var f = Locator.Current.GetService<IViewFor<FeedbackViewModel>>();
                     await DialogHost.Show(f);
                     break;
                 case "联系客服":
-                    var c = Splat.Locator.Current.GetService<IViewFor<ContactViewModel>>();
+                    var c = Locator.Current.GetService<IViewFor<ContactViewModel>>();
                     await DialogHost.Show(c);
                     break;
                 case "关于我们":
-                    var a = Splat.Locator.Current.GetService<IViewFor<AboutViewModel>>();
+                    var a = Locator.Current.GetService<IViewFor<AboutViewModel>>();
                     await DialogHost.Show(a);
                     break;
             }

@@ -277,8 +277,6 @@ namespace ElraTec.ViewModels
             }
             catch
             {
-
-                bitmap = null;
                 return null;
             }
         }

@@ -57,7 +57,7 @@ namespace ElraTec.ViewModels
         /// <summary>
         /// Gets a command to close the dialog box.
         /// </summary>
-        public ReactiveCommand<Unit, Unit> CloseCommand => ReactiveUI.ReactiveCommand.Create(() => { DialogHost.CloseDialogCommand.Execute(false, null); });
+        public ReactiveCommand<Unit, Unit> CloseCommand => ReactiveCommand.Create(() => { DialogHost.CloseDialogCommand.Execute(false, null); });
 
 
         /// <summary>
@@ -75,7 +75,7 @@ namespace ElraTec.ViewModels
             NewVer = false;
             Url = "http://download.example";
 
-            UpdateCmd = ReactiveUI.ReactiveCommand.Create(() =>
+            UpdateCmd = ReactiveCommand.Create(() =>
             {
                 Process process = new Process();
                 ProcessStartInfo startInfo = new ProcessStartInfo(Url);

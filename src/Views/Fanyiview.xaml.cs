@@ -136,7 +136,7 @@ namespace ElraTec.Views
         {
             // Both upgrade buttons share this handler; the panel only broadcasts "open_vip" on the
             // message bus and opens nothing itself.
-            MessageBus.Current.SendMessage<string>("open_vip");
+            MessageBus.Current.SendMessage("open_vip");
         }
         private void StackPanel_DragEnter(object sender, DragEventArgs e)
         {

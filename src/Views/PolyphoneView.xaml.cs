@@ -196,7 +196,7 @@ namespace ElraTec.Views
                 // Characters with one reading, or non-letters, collect in tempText. They are
                 // flushed as one plain segment before each multi-reading character and at the end:
                 // "ab" + X gives "ab", "X".
-                foreach (var v in text.ToArray())
+                foreach (var v in text)
                 {
                     //判断此字符是否为汉字
                     if (char.GetUnicodeCategory(v) == System.Globalization.UnicodeCategory.OtherLetter)//汉字

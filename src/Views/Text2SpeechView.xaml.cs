@@ -111,7 +111,7 @@ namespace ElraTec.Views
         }
 
 
-        NAudio.Extras.AudioPlaybackEngine engine;
+        AudioPlaybackEngine engine;
         private void Audition_Click(object sender, RoutedEventArgs e)
         {
             var btn = sender as Button;
@@ -122,7 +122,7 @@ namespace ElraTec.Views
             CachedSound sound = new CachedSound(param);
             // The engine is created with the clip's own sample rate and channel count so the
             // cached sound plays without conversion.
-            engine = new AudioPlaybackEngine((int)sound.WaveFormat.SampleRate, (int)sound.WaveFormat.Channels);
+            engine = new AudioPlaybackEngine(sound.WaveFormat.SampleRate, sound.WaveFormat.Channels);
             engine.PlaySound(sound);
         }
 
