@@ -58,9 +58,9 @@ namespace ElraTec.ViewModels
 
         public ICollectionView ToLangs { get; set; }
 
-        [Reactive] public string ToSarch { get; set; }
+        [Reactive] public string ToSearch { get; set; }
 
-        [Reactive] public string FromSarch { get; set; }
+        [Reactive] public string FromSearch { get; set; }
 
         public ObservableCollection<FY> Data { get; }
 
@@ -86,7 +86,7 @@ namespace ElraTec.ViewModels
             // The 500 ms throttle keeps the filter from rebuilding on every keystroke. ObserveOn
             // is needed because the collection view must be filtered and refreshed on the UI
             // thread.
-            this.WhenAnyValue(x => x.ToSarch)
+            this.WhenAnyValue(x => x.ToSearch)
                 .Throttle(TimeSpan.FromMilliseconds(500))
                 .DistinctUntilChanged()
                 .ObserveOn(RxApp.MainThreadScheduler)
@@ -117,7 +117,7 @@ namespace ElraTec.ViewModels
                     ToLangs.Refresh();
                 });
 
-            this.WhenAnyValue(x => x.FromSarch)
+            this.WhenAnyValue(x => x.FromSearch)
                 .Throttle(TimeSpan.FromMilliseconds(500))
                 .DistinctUntilChanged()
                 .ObserveOn(RxApp.MainThreadScheduler)

@@ -45,8 +45,8 @@ namespace ElraTec.Views
                 this.WhenAnyValue(x => x.ViewModel).BindTo(this, x => x.DataContext).DisposeWith(d);
                 this.Bind(ViewModel, x => x.FromLang, x => x.fromLs.SelectedItem).DisposeWith(d);
                 this.Bind(ViewModel, x => x.ToLang, x => x.toLs.SelectedItem).DisposeWith(d);
-                this.Bind(ViewModel, x => x.FromSarch, x => x.fs.Text).DisposeWith(d);
-                this.Bind(ViewModel, x => x.ToSarch, x => x.ts.Text).DisposeWith(d);
+                this.Bind(ViewModel, x => x.FromSearch, x => x.fs.Text).DisposeWith(d);
+                this.Bind(ViewModel, x => x.ToSearch, x => x.ts.Text).DisposeWith(d);
                 this.Bind(ViewModel, x => x.InText, x => x.inText.Text).DisposeWith(d);
                 this.OneWayBind(ViewModel, x => x.OutText, x => x.outText.Text).DisposeWith(d);
                 // The copy button appears only when there is non-blank output to copy.
